@@ -51,6 +51,15 @@ namespace PoolKit {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The acceptor is already disposed..
+        /// </summary>
+        internal static string AcceptorAlreadyDisposed {
+            get {
+                return ResourceManager.GetString("AcceptorAlreadyDisposed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Only non-multithreaded strategies are accepted..
         /// </summary>
         internal static string AlreadyAThreadSafeStrategy {
