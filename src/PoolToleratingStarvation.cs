@@ -95,7 +95,7 @@ namespace PoolKit
                     // never lent out.
                     if (createdResource == null)
                     {
-                        throw new FailedToConstructResourceException(Resources.FailedToCreateResourceDueToStrategyReturningNull.FormatWith(_resourceCreationStrategy.ToString()));
+                        throw new FailedToConstructResourceException(Resources.FailedToCreateResourceDueToStrategyReturningNull.FormatWith(_resourceCreationStrategy.ToString(), createdResource));
                     }
 
                     var pooled = new Pooled<TResource>(createdResource);
@@ -106,7 +106,7 @@ namespace PoolKit
                     {
                         if (!_resourcesProducedAndGivenAway.Add(pooled))
                         {
-                            throw new FailedToConstructResourceException(Resources.FailedToCreateResourceDueToStrategyCreatingDuplicates.FormatWith(_resourceCreationStrategy.ToString()));
+                            throw new FailedToConstructResourceException(Resources.FailedToCreateResourceDueToStrategyCreatingDuplicates.FormatWith(_resourceCreationStrategy.ToString(), createdResource));
                         }
                     }
 
@@ -125,7 +125,7 @@ namespace PoolKit
                         throw;
                     }
 
-                    throw new FailedToConstructResourceException(Resources.FailedToCreateResourceDueToStrategyThrowing.FormatWith(_resourceCreationStrategy.ToString()), e);
+                    throw new FailedToConstructResourceException(Resources.FailedToCreateResourceDueToStrategyThrowing.FormatWith(_resourceCreationStrategy.ToString(), e.Message), e);
                 }
 
 
