@@ -53,18 +53,19 @@ namespace PoolKit.Tests
         {
             var failures = new[]
             {
-                Tuple.Create<Func<string>, string>(() => null, "Result ."),
-                Tuple.Create<Func<string>, string>(() => { throw new InvalidOperationException("broken factory"); }, "Exception broken factory."),
-                Tuple.Create<Func<string>, string>(() => "same instance", "Result same instance."),
+                Tuple.Create<Func<string>, int, string>(() => null, 0, "Result ."),
+                Tuple.Create<Func<string>, int, string>(() => { throw new InvalidOperationException("broken factory"); }, 0, "Exception broken factory."),
+                // The second creation returns the instance the first one lent.
+                Tuple.Create<Func<string>, int, string>(() => "same instance", 1, "Result same instance."),
             };
             foreach (var failure in failures)
             {
                 var creation = new ResourceCreationFunction<string>(failure.Item1, ThreadingContract.Singlethreaded);
                 using (var pool = Pools.CreateStaticPoolToleratingStarvation(new string[0], new ReusePreparationStrategyEmpty<string>(), new RepairStrategyNotSupportingRepairs<string>(), creation))
                 {
-                    if (failure.Item2.StartsWith("Result same")) pool.Lend();
+                    for (int i = 0; i < failure.Item2; i++) pool.Lend();
                     var exception = Assert.Throws<FailedToConstructResourceException>(() => pool.Lend());
-                    Assert.Contains("Strategy " + creation + ", " + failure.Item2, exception.Message);
+                    Assert.Contains("Strategy " + creation + ", " + failure.Item3, exception.Message);
                 }
             }
         }
@@ -92,12 +93,8 @@ namespace PoolKit.Tests
         [Fact]
         public void ResourceCollection_RefusesDuplicatesAndEvictingLentResources()
         {
-            var collection = new ResourceCollection<object>(new[] { new object(), new object() });
-            object lent;
-            Assert.True(collection.TryTake(out lent));
-            object pooled;
-            Assert.True(collection.TryTake(out pooled));
-            collection.AcceptBack(pooled);
+            object lent, pooled;
+            var collection = CollectionWithOneLentAndOnePooled(out lent, out pooled);
 
             Assert.Throws<CannotAddResourceException>(() => collection.Add(pooled));
             Assert.Throws<CannotAddResourceException>(() => collection.Add(lent));
@@ -109,14 +106,20 @@ namespace PoolKit.Tests
             Assert.Equal(1, collection.Count);
         }
 
+        private static ResourceCollection<object> CollectionWithOneLentAndOnePooled(out object lent, out object pooled)
+        {
+            var collection = new ResourceCollection<object>(new[] { new object(), new object() });
+            Assert.True(collection.TryTake(out lent));
+            Assert.True(collection.TryTake(out pooled));
+            collection.AcceptBack(pooled);
+            return collection;
+        }
+
         [Fact]
         public void Commands_WrapFailingStrategies()
         {
-            var collection = new ResourceCollection<object>(new[] { new object(), new object() });
             object lent, pooled;
-            collection.TryTake(out lent);
-            collection.TryTake(out pooled);
-            collection.AcceptBack(pooled);
+            var collection = CollectionWithOneLentAndOnePooled(out lent, out pooled);
             var failingPreparation = new ReusePreparationFunction<object>(r => { throw new InvalidOperationException(); }, ThreadingContract.Singlethreaded);
 
             Assert.Throws<FailedToPrepareResourceForReuseException>(() => new PrepareForReuseCommand<object>(failingPreparation, collection, lent).Execute());
