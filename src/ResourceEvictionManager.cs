@@ -89,11 +89,16 @@ namespace PoolKit
             _disposableCookie.ThrowIfDisposed();
             if(!_monitoring) throw new InvalidOperationException(Resources.CannotStopMonitorThatIsStopped);
 
-            _monitoring = false;
-            _resourceCollection.ItemCountUp -= ResourceCollectionItemCountUp;
-            // Cancelling does not unregister the pending command. It makes EvictAndReschedule
-            // evict nothing and stop rescheduling.
-            _cancellationToken.Cancel();
+            // Under the lock, a ScheduleEviction under way finishes its registration before Stop
+            // returns, and every later one sees the cancellation.
+            lock(_stateChangeCriticalSection)
+            {
+                _monitoring = false;
+                _resourceCollection.ItemCountUp -= ResourceCollectionItemCountUp;
+                // Cancelling does not unregister the pending command. It makes EvictAndReschedule
+                // evict nothing and stop rescheduling.
+                _cancellationToken.Cancel();
+            }
         }
 
         private bool IsCancelled()

@@ -131,6 +131,49 @@ namespace PoolKit.Tests
         }
 
         [Fact]
+        public void EvictionManager_Stop_WaitsForASchedulingUnderWay()
+        {
+            var pooled = new object();
+            var collection = new ResourceCollectionUsageTracking<object>(new ResourceCollection<object>(new[] { pooled }), new[] { pooled }, new StopwatchFactory());
+            var processor = new ProcessorBlockingDelayedRegistrations();
+            var manager = new ResourceEvictionManager<object>(processor, collection, TimeSpan.FromHours(1), 1);
+            manager.Start();
+
+            // The count rises above the minimum, so the adding thread schedules an eviction and blocks in the registration.
+            var adder = new Thread(() => collection.Add(new object()));
+            var stopper = new Thread(manager.Stop);
+            try
+            {
+                adder.Start();
+                Assert.True(processor.Entered.Wait(TimeSpan.FromSeconds(5)));
+                stopper.Start();
+                Assert.False(stopper.Join(TimeSpan.FromMilliseconds(500)));
+            }
+            finally
+            {
+                processor.Release.Set();
+            }
+            Assert.True(stopper.Join(TimeSpan.FromSeconds(5)));
+            Assert.True(adder.Join(TimeSpan.FromSeconds(5)));
+        }
+
+        private class ProcessorBlockingDelayedRegistrations : ICommandProcessor
+        {
+            public readonly ManualResetEventSlim Entered = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+
+            public void RegisterDelayedCommand(Command commandToRun, TimeSpan amountOfTimeToWaitBeforeRunningCommand)
+            {
+                Entered.Set();
+                Release.Wait(TimeSpan.FromSeconds(5));
+            }
+
+            public void EnqueueCommand(Command commandToEnqueue) { throw new NotSupportedException(); }
+            public void RegisterCommandWaitingForHandleSignal(WaitHandle handleToWaitOn, Command commandToRunWhenHandleSignals) { throw new NotSupportedException(); }
+            public void Dispose() { }
+        }
+
+        [Fact]
         public void ToThreadSafe_SerialisesSinglethreadedStrategies_AndKeepsMultithreadedOnes()
         {
             int running = 0, overlaps = 0;
