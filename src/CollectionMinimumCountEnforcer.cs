@@ -11,7 +11,7 @@ namespace PoolKit
 		private readonly ICommandProcessor _commandProcessor;
 
 		private bool _running;
-		private readonly CancellationTokenSource _commandCancellationToken = new CancellationTokenSource();
+		private CancellationTokenSource _commandCancellationToken = new CancellationTokenSource();
 		private readonly DisposableCookie _disposableCookie = new DisposableCookie(Resources.MonitorAlreadyDisposed);
 		/// <summary>
 		/// Caps how many fill commands may run at once; each command releases one slot when done.
@@ -42,6 +42,8 @@ namespace PoolKit
 			// Starting twice would subscribe the handler twice and queue duplicate fills.
 			if (_running) throw new InvalidOperationException(Resources.CannotStartMonitorThatIsRunning);
 
+			// A Stop cancelled the previous token source, so a new one lets this run's fills work.
+			if (_commandCancellationToken.IsCancellationRequested) _commandCancellationToken = new CancellationTokenSource();
 			_resourceCollection.ItemCountDown += OnItemCountDown;
 			_running = true;
 			// Fills up immediately instead of waiting for the first count drop.
@@ -72,8 +74,7 @@ namespace PoolKit
 
 			// Unsubscribing first keeps new fills from being queued after cancellation.
 			_resourceCollection.ItemCountDown -= OnItemCountDown;
-			// The token source is never recreated, so after Stop, commands made by a later Start
-			// see cancellation at once.
+			// Commands made before Stop see cancellation; a later Start makes a new token source.
 			_commandCancellationToken.Cancel();
 			_running = false;
 		}
@@ -83,6 +84,7 @@ namespace PoolKit
 			if (_disposableCookie.IsDisposed) return;
 			// Stop is skipped when not running because it throws in that state.
 			if (_running) Stop();
+			_commandCancellationToken.Dispose();
 			_disposableCookie.MarkAsDisposed();
 		}
 

@@ -156,12 +156,12 @@ namespace PoolKit
                     _registrationHandles.Clear();
                 }
                 _neverSignallingHandle.Dispose();
-                // Busy-waits in 200 ms steps while holding the state lock until every queued work
-                // item finishes. New work is refused as disposed meanwhile.
-                while (Interlocked.CompareExchange(ref _enqueuedCommandsCount, 0, 0) != 0)
-                {
-                    Thread.Sleep(TimeSpan.FromMilliseconds(200));
-                }
+            }
+            // Busy-waits in 200 ms steps, outside the state lock, until every queued work item
+            // finishes. New work, even from a running command, is refused as disposed meanwhile.
+            while (Interlocked.CompareExchange(ref _enqueuedCommandsCount, 0, 0) != 0)
+            {
+                Thread.Sleep(TimeSpan.FromMilliseconds(200));
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using PoolKit;
+using PoolKit.Commands;
 using PoolKit.Strategies.Creation;
 using PoolKit.Strategies.Repairing;
 using PoolKit.Strategies.ReusePreparation;
@@ -155,6 +156,44 @@ namespace PoolKit.Tests
             }
             Assert.True(stopper.Join(TimeSpan.FromSeconds(5)));
             Assert.True(adder.Join(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void MinimumCountEnforcer_FillsAgainAfterStopAndStart()
+        {
+            var collection = new ResourceCollection<object>(new[] { new object() });
+            using (var processor = new CommandProcessorThreadPoolBased())
+            using (var enforcer = new CollectionMinimumCountEnforcer<object>(collection, processor, 3, NewObjects, 1))
+            {
+                enforcer.Start();
+                Assert.True(Wait.Until(() => collection.Count == 3));
+                enforcer.Stop();
+                object taken;
+                Assert.True(collection.TryTake(out taken));
+                enforcer.Start();
+                Assert.True(Wait.Until(() => collection.Count == 3));
+            }
+        }
+
+        [Fact]
+        public void CommandProcessor_Dispose_RefusesWorkFromARunningCommand()
+        {
+            var processor = new CommandProcessorThreadPoolBased();
+            var go = new ManualResetEventSlim();
+            var refused = false;
+            processor.EnqueueCommand(new ActionCommand(() =>
+            {
+                go.Wait(TimeSpan.FromSeconds(5));
+                try { processor.EnqueueCommand(new DummyCommand()); }
+                catch (ObjectDisposedException) { refused = true; }
+            }));
+            var disposer = new Thread(processor.Dispose) { IsBackground = true };
+            disposer.Start();
+            // Dispose sleeps while it waits for the running command to finish.
+            Assert.True(Wait.Until(() => (disposer.ThreadState & ThreadState.WaitSleepJoin) != 0));
+            go.Set();
+            Assert.True(disposer.Join(TimeSpan.FromSeconds(5)));
+            Assert.True(refused);
         }
 
         private class ProcessorBlockingDelayedRegistrations : ICommandProcessor
